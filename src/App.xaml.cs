@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace database.tools.dev
+{
+    public partial class App : Application
+    {
+    }
+}
