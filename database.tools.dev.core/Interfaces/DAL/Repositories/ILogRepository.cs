@@ -1,0 +1,7 @@
+namespace database.tools.dev.core.Interfaces.DAL.Repositories
+{
+    public interface ILogRepository
+    {
+        void Log(string message);
+    }
+}

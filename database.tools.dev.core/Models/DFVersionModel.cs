@@ -1,0 +1,7 @@
+namespace database.tools.dev.core.Models
+{
+    public class DFVersionModel
+    {
+        public int VersionNumber { get; set; }
+    }
+}
