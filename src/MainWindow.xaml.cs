@@ -174,6 +174,12 @@ namespace database.tools.dev
         {
             this.Initialise();
         }
+
+        private void btnUpgradeDFControl_Click(object sender, RoutedEventArgs args)
+        {
+            var dbConnectionString = this._databaseConnectionService.GetDatabaseConnectionString(null, this.txtServer.Text, this.txtDFControl.Text, this.txtUser.Text, this.passwordBox.Password);
+            new UpgradeDatabaseDialog(this, dbConnectionString, this.txtDFControl.Text, this.GetTFSWorkSpaceModels()).ShowDialog();
+        }
         #endregion
 
         #region Namespaces
