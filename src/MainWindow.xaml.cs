@@ -331,13 +331,12 @@ namespace database.tools.dev
         #endregion
 
         /// <summary>
-        /// An empty grid is not written, so the last saved workspace JSON stays in settings until a
-        /// non-empty list is saved.
+        /// An empty grid is written as an empty list, so a removed last workspace stays removed.
         /// </summary>
         private void btnTFSWorkSpacesSave_Click(object sender, RoutedEventArgs args)
         {
             var tfsWorkSpaceModels = this.GetTFSWorkSpaceModels();
-            if (tfsWorkSpaceModels != null && tfsWorkSpaceModels.Any())
+            if (tfsWorkSpaceModels != null)
             {
                 MySettings.Default.TFSWorkSpaces = JsonConvert.SerializeObject(tfsWorkSpaceModels);
             }
@@ -360,8 +359,7 @@ namespace database.tools.dev
                         if (isDeleted)
                         {
                             this.dgTFSWorkSpaces.ItemsSource = workSpaces;
-                            // Saving straight after delete persists the removal, except when the
-                            // last row was removed, since empty lists are not written.
+                            // Saving straight after delete persists the removal.
                             this.btnTFSWorkSpacesSave_Click(sender, args);
                         }
                     }

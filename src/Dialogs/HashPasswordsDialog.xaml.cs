@@ -51,16 +51,25 @@ namespace database.tools.dev.Dialogs
 			// Progress is a fraction from 0 to 1, e.g. 0.25 fills a quarter of the bar.
 			this.pbHashing.Maximum = 1;
 
-			//run the hashing...
-			await this._userService.HashPasswords(this._namespaceModel, (float progress) =>
+			try
 			{
-				this.pbHashing.Value = progress;
-			}, usernames);
-
-			//reset the buttons...
-			this.gridButtons.Visibility = Visibility.Visible;
-			this.pbHashing.Visibility = Visibility.Collapsed;
-			this.gridButtons.IsEnabled = true;
+				//run the hashing...
+				await this._userService.HashPasswords(this._namespaceModel, (float progress) =>
+				{
+					this.pbHashing.Value = progress;
+				}, usernames);
+			}
+			catch (Exception ex)
+			{
+				Xceed.Wpf.Toolkit.MessageBox.Show(this, ex.ToString(), "Database Error", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
+			finally
+			{
+				//reset the buttons...
+				this.gridButtons.Visibility = Visibility.Visible;
+				this.pbHashing.Visibility = Visibility.Collapsed;
+				this.gridButtons.IsEnabled = true;
+			}
 		}
 
 

@@ -39,11 +39,12 @@ namespace database.tools.dev.Dialogs
             base.OnInitialized(e);
 
             var roles = await _featureService.GetRoles(_namespaceModel);
-            // Roles are wrapped so the combo box shows "ShortName (RoleId)" through ToString.
-            cbRoles.ItemsSource = roles.Select(obj => new RoleModelDTO(obj)).ToArray();
 
             var features = await _featureService.GetFeatures(_namespaceModel);
             _featureModelDTOs = features.Select(obj => new FeatureModelDTO(obj)).ToArray();
+            // Roles are wrapped so the combo box shows "ShortName (RoleId)" through ToString. They
+            // are listed only once the features are loaded, so a role cannot be picked before.
+            cbRoles.ItemsSource = roles.Select(obj => new RoleModelDTO(obj)).ToArray();
 
             UpdateFeaturesList();
 
@@ -76,6 +77,12 @@ namespace database.tools.dev.Dialogs
         /// </summary>
         private async void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            if (cbRoles.SelectedItem == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("You must select a role before saving!", "No Role Selected", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
             pgUpdating.Value = 0.0d;
             pgUpdating.Minimum = 0.0d;
             pgUpdating.Maximum = 1.0d;
@@ -93,20 +100,29 @@ namespace database.tools.dev.Dialogs
                 txtOutput.ScrollToEnd();
             }));
 
-            // Null when no role is selected, and the call below would then fail on RoleModel.
+            // A role is selected, as checked above.
             var selectedRole = cbRoles.SelectedItem as RoleModelDTO;
 
-            // Every checked feature is sent, including ones hidden by the current search filter,
-            // because the full array is used.
-            await _featureService.OverwriteFeatureRolesForRole(_namespaceModel,
-                _featureModelDTOs.Where(obj => obj.Checked).Select(obj => obj.FeatureModel),
-                selectedRole.RoleModel.RoleId, (progress)=>
-                {
-                    pgUpdating.Value = progress;
-                });
-
-            gridButtons.Visibility = Visibility.Visible;
-            pgUpdating.Visibility = Visibility.Hidden;
+            try
+            {
+                // Every checked feature is sent, including ones hidden by the current search filter,
+                // because the full array is used.
+                await _featureService.OverwriteFeatureRolesForRole(_namespaceModel,
+                    _featureModelDTOs.Where(obj => obj.Checked).Select(obj => obj.FeatureModel),
+                    selectedRole.RoleModel.RoleId, (progress)=>
+                    {
+                        pgUpdating.Value = progress;
+                    });
+            }
+            catch (Exception ex)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(this, ex.ToString(), "Database Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                gridButtons.Visibility = Visibility.Visible;
+                pgUpdating.Visibility = Visibility.Hidden;
+            }
         }
 
         private void txtFeatureSearch_TextChanged(object sender, TextChangedEventArgs e)
@@ -129,6 +145,12 @@ namespace database.tools.dev.Dialogs
             {
                 var roleModel = (e.AddedItems[0] as RoleModelDTO).RoleModel;
                 var featureRoles = await _featureService.GetActiveFeatureRolesForRole(_namespaceModel, roleModel.RoleId);
+                // Another role was picked while this lookup ran; that pick's own lookup sets the
+                // checks.
+                if (cbRoles.SelectedItem != e.AddedItems[0])
+                {
+                    return;
+                }
 
                 foreach (var featureId in featureRoles.Select(obj => obj.FeatureId))
                 {

@@ -145,22 +145,32 @@ namespace database.tools.dev.Dialogs
                     txtOutput.ScrollToEnd();
                 }));
 
-                // The UI is switched before the connection lookup, so a failure there leaves the
-                // dialog in its running state.
+                // The UI is switched before the connection lookup; a failure there or in the upgrade
+                // is shown and the dialog leaves its running state.
                 IsRunning(true);
 
-                var dbConnectionString = _dbConnectionString;
-                if(String.IsNullOrEmpty(dbConnectionString))
+                try
                 {
-                    var dbConnectionModel = await _databaseConnectionRepository.GetDatabaseConnection(_namespaceModel.DatabaseConnectionId);
-                    dbConnectionString = dbConnectionModel.DatabaseConnectionString;
-                }
+                    var dbConnectionString = _dbConnectionString;
+                    if(String.IsNullOrEmpty(dbConnectionString))
+                    {
+                        var dbConnectionModel = await _databaseConnectionRepository.GetDatabaseConnection(_namespaceModel.DatabaseConnectionId);
+                        dbConnectionString = dbConnectionModel.DatabaseConnectionString;
+                    }
 
-                await _databaseUpgradeService.UpgradeDatabase(dbConnectionString, dbUpgradeExePath, upgradeScriptsPath, (obj)=> 
+                    await _databaseUpgradeService.UpgradeDatabase(dbConnectionString, dbUpgradeExePath, upgradeScriptsPath, (obj)=> 
+                    {
+                        pgUpgrading.Value = obj;
+                    });
+                }
+                catch (Exception ex)
                 {
-                    pgUpgrading.Value = obj;
-                });
-                IsRunning(false);
+                    MessageBox.Show(this, ex.ToString(), "Database Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                finally
+                {
+                    IsRunning(false);
+                }
             }
         }
     }
