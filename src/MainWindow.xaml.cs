@@ -279,8 +279,8 @@ namespace database.tools.dev
 
         private async void dgNamespaces_UpdateFeatureRoles_Click(object sender, RoutedEventArgs args)
         {
-            var hashPasswordsDialog = new UpdateFeatureRolesDialog(this, this.dgNamespaces.SelectedItem as NamespaceModel);
-            if (hashPasswordsDialog.ShowDialog() ?? true)
+            var updateFeatureRolesDialog = new UpdateFeatureRolesDialog(this, this.dgNamespaces.SelectedItem as NamespaceModel);
+            if (updateFeatureRolesDialog.ShowDialog() ?? true)
             {
                 await this.RefreshNamespaces();
             }
