@@ -306,7 +306,7 @@ namespace database.tools.dev
                 var importedClientModels = await this._namespaceService.GetClientsFromEmail(args.Data, this.txtRemoteUser.Text, this.passwordBoxRemote.Password);
                 txtRemoteDatabase.Text = importedClientModels.DatabaseName;
                 txtRemoteServer.Text = importedClientModels.ServerName;
-                return await System.Threading.Tasks.Task.FromResult((IEnumerable<ClientModel>)importedClientModels);
+                return importedClientModels;
             });
         }
 
