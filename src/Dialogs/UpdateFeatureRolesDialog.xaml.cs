@@ -141,9 +141,9 @@ namespace database.tools.dev.Dialogs
 
             // AddedItems is empty when the selection is cleared; the grid then becomes read-only
             // with nothing checked.
-            if (e.AddedItems.Count > 0 && e.AddedItems[0] is RoleModelDTO)
+            if (e.AddedItems.Count > 0 && e.AddedItems[0] is RoleModelDTO roleModelDTO)
             {
-                var roleModel = (e.AddedItems[0] as RoleModelDTO).RoleModel;
+                var roleModel = roleModelDTO.RoleModel;
                 var featureRoles = await _featureService.GetActiveFeatureRolesForRole(_namespaceModel, roleModel.RoleId);
                 // Another role was picked while this lookup ran; that pick's own lookup sets the
                 // checks.
