@@ -147,7 +147,7 @@ namespace database.tools.dev.Dialogs
                 var featureRoles = await _featureService.GetActiveFeatureRolesForRole(_namespaceModel, roleModel.RoleId);
                 // Another role was picked while this lookup ran; that pick's own lookup sets the
                 // checks.
-                if (cbRoles.SelectedItem != e.AddedItems[0])
+                if (cbRoles.SelectedItem != roleModelDTO)
                 {
                     return;
                 }
